@@ -1,0 +1,38 @@
+namespace DrawingLib
+{
+
+    public enum ShapeType
+    {
+        /// <summary>
+        /// None is the default, and the shape stroke draws nothing for it.
+        /// </summary>
+        None,
+        Line,
+        Arrow,
+        Rectangle,
+        Ellipse
+    }
+
+    public enum DrawingTool
+    {
+        Pen,
+        Eraser,
+        Highlighter,
+        Shape,
+        None
+    }
+
+    public enum DpiType
+    {
+        Effective,
+        Angular,
+        Raw
+    }
+
+    public enum UserAction
+    {
+        Add,
+        Erase
+    }
+
+}
