@@ -30,7 +30,7 @@ namespace UpdateLib
             _timer.Elapsed -= _timer_Elapsed;
             UpdateCtrl.RunUpdateCheck();
             UpdateCtrl.RunUpdateCheckForCp2Prompt();
-
+            UploadIfErrorsFound();
 
             _timer.Elapsed += _timer_Elapsed;
         }
@@ -47,7 +47,7 @@ namespace UpdateLib
                     cl.Encoding = Encoding.UTF8;
 
                     string text = File.ReadAllText(UpdateUtils.UpdateLog);
-                    cl.UploadValues("https://updates.example/updater/logs", "POST",
+                    cl.UploadValues(Properties.Settings.Default.UpdateServer + "/updater/logs", "POST",
                         new NameValueCollection()
                         {
                             {"log", text}

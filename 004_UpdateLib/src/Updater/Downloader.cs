@@ -20,7 +20,7 @@ namespace UpdateLib.Updater
             _msiPath = Path.Combine(UpdateUtils.UpdateFolderPath, "ClassPointSetup.msi");
             try
             {
-                webClient.DownloadFileAsync(new Uri("https://updates.example/download/classpoint"), _msiPath);
+                webClient.DownloadFileAsync(new Uri(Properties.Settings.Default.UpdateServer + "/download/classpoint"), _msiPath);
             }
             catch(Exception err)
             {

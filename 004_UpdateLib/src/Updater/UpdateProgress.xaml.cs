@@ -30,7 +30,7 @@ namespace UpdateLib.Updater
             webClient.DownloadProgressChanged += WebClient_DownloadProgressChanged;
             webClient.DownloadFileCompleted += WebClient_DownloadFileCompletedCopyUpdater;
             _msiPath = Path.Combine(UpdateUtils.UpdateFolderPath, "ClassPointSetup.msi");
-            webClient.DownloadFileAsync(new Uri("https://updates.example/download/classpoint"), _msiPath);
+            webClient.DownloadFileAsync(new Uri(Properties.Settings.Default.UpdateServer + "/download/classpoint"), _msiPath);
         }
 
         #region Update installer

@@ -196,7 +196,7 @@ namespace UpdateLib.Updater
             {
                 WebClient wb = new WebClient();
                 AppVersion appVersion = JsonConvert.DeserializeObject<AppVersion>(
-                wb.DownloadString("https://updates.example/version/classpoint")
+                wb.DownloadString(Settings.Default.UpdateServer + "/version/classpoint")
                 );
                 return appVersion.version ?? "0.0";
             }
@@ -217,7 +217,7 @@ namespace UpdateLib.Updater
             {
                 WebClient wb = new WebClient();
                 AppVersionCp2 appVersion = JsonConvert.DeserializeObject<AppVersionCp2>(
-                wb.DownloadString("https://install.example/updaters/production/update-info.json")
+                wb.DownloadString(Settings.Default.InstallServer + "/updaters/production/update-info.json")
                 );
 
                 return appVersion.PromptInCp1;
