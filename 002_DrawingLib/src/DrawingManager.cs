@@ -13,15 +13,6 @@ using System.Windows.Threading;
 
 namespace DrawingLib
 {
-    public enum DrawingTool
-    {
-        Pen,
-        None,
-        Shape,
-        Highlighter,
-        Eraser
-    }
-
     /// <summary>
     /// Wires an InkCanvas to pen, highlighter, shape and eraser tools, keeps undo snapshots and
     /// resizes the eraser with pointer speed.

@@ -22,13 +22,6 @@ namespace DrawingLib
         None
     }
 
-    public enum DpiType
-    {
-        Effective,
-        Angular,
-        Raw
-    }
-
     public enum UserAction
     {
         Add,

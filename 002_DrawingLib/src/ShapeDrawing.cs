@@ -6,13 +6,6 @@ using System.Windows.Media;
 
 namespace DrawingLib
 {
-    public enum ShapeType
-    {
-        Rectangle,
-        Ellipse,
-        Line
-    }
-
     /// <summary>
     /// Draws a rubber-band shape from the press point to the pointer, then commits it as a normal
     /// stroke on release.

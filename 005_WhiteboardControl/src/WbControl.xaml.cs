@@ -85,7 +85,7 @@ namespace WhiteboardControl
                     CurrentSettings.Shape,
                     CurrentSettings.ShapeSize,
                     CurrentSettings.ShapeColor);
-            } else if (_drawingManager.CurrentDrawingTool == DrawingTool.Hl) {
+            } else if (_drawingManager.CurrentDrawingTool == DrawingTool.Highlighter) {
                 _drawingManager.SetHighlighterAttributes(
                     CurrentSettings.HighlighterColor,
                     CurrentSettings.HighlighterSizeWidth,
@@ -94,7 +94,7 @@ namespace WhiteboardControl
 
             // Every mode except touch turns manipulation off, so pinch and pan gestures do not
             // fight with drawing.
-            if (_drawingManager.CurrentDrawingTool != DrawingTool.Touch) {
+            if (_drawingManager.CurrentDrawingTool != DrawingTool.None) {
                 Whiteboard.IsManipulationEnabled = false;
             }
         }
@@ -106,7 +106,7 @@ namespace WhiteboardControl
         private void SetShapeColor(string c)
         {
             CurrentSettings.ShapeColor = ColorDef.Get(c);
-            if (_drawingManager.CurrentDrawingTool == DrawingTool.Touch) {
+            if (_drawingManager.CurrentDrawingTool == DrawingTool.None) {
                 _drawingManager.CurrentDrawingTool = _lastSelectedDrawingTool;
             }
             UpdatePenSettings();
@@ -116,7 +116,7 @@ namespace WhiteboardControl
         private void SetPenColor(string c)
         {
             CurrentSettings.PenColor = ColorDef.Get(c);
-            if (_drawingManager.CurrentDrawingTool == DrawingTool.Touch) {
+            if (_drawingManager.CurrentDrawingTool == DrawingTool.None) {
                 _drawingManager.CurrentDrawingTool = _lastSelectedDrawingTool;
             }
             UpdatePenSettings();
@@ -126,7 +126,7 @@ namespace WhiteboardControl
         private void SetHlColor(string c)
         {
             CurrentSettings.HighlighterColor = ColorDef.Get(c);
-            if (_drawingManager.CurrentDrawingTool == DrawingTool.Touch) {
+            if (_drawingManager.CurrentDrawingTool == DrawingTool.None) {
                 _drawingManager.CurrentDrawingTool = _lastSelectedDrawingTool;
             }
             UpdatePenSettings();
@@ -142,7 +142,7 @@ namespace WhiteboardControl
 
         private void SelectHighlighter()
         {
-            _lastSelectedDrawingTool = DrawingTool.Hl;
+            _lastSelectedDrawingTool = DrawingTool.Highlighter;
             _drawingManager.SetHighlighterAttributes(CurrentSettings.HighlighterColor,
                 CurrentSettings.HighlighterSizeWidth,
                 CurrentSettings.HighlighterSizeHeight);
@@ -485,7 +485,7 @@ namespace WhiteboardControl
         /// </summary>
         private void Whiteboard_OnPreviewMouseWheel(object sender, MouseWheelEventArgs e)
         {
-            if (_drawingManager.CurrentDrawingTool != DrawingTool.Touch)
+            if (_drawingManager.CurrentDrawingTool != DrawingTool.None)
             {
                 return;
             }
@@ -516,7 +516,7 @@ namespace WhiteboardControl
         private void Whiteboard_OnPreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             WhiteBoardToolBar.MousePressedOnCanvas();
-            if (_drawingManager.CurrentDrawingTool == DrawingTool.Touch)
+            if (_drawingManager.CurrentDrawingTool == DrawingTool.None)
             {
                 _lastPoint = e.GetPosition(this.CanvasContainer);
                 _isPanning = true;
