@@ -5,6 +5,12 @@ namespace SlidePlusCore
     /// </summary>
     public static class AccountData
     {
+        public static UserAccount CurrentAccount { get; set; }
         public static string LogInEmail { get; set; } = "";
+
+        /// <summary>
+        /// Set when the sign-in dialog hands its email on to activation.
+        /// </summary>
+        public static bool UseLogInEmail { get; set; }
     }
 }

@@ -1,10 +1,8 @@
 using System;
-using System.Drawing.Imaging;
-using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using System.Windows.Media.Imaging;
+using SlidePlusCore.Utility;
 
 namespace WhiteboardControl
 {
@@ -54,7 +52,7 @@ namespace WhiteboardControl
             set
             {
                 _onImage = value;
-                _image.Source = Picture(value);
+                _image.Source = (Properties.Resources.ResourceManager.GetObject(value) as System.Drawing.Bitmap)?.ToBitmapSource(true);
             }
         }
 
@@ -81,17 +79,6 @@ namespace WhiteboardControl
             IsOn = !IsOn;
             OnAction?.Invoke(this, new ButtonActionEventArgs(IsOn ? DualStateButtonAction.SwitchedOn : DualStateButtonAction.SwitchedOff));
             OnAction?.Invoke(this, new ButtonActionEventArgs(DualStateButtonAction.PressedOff));
-        }
-
-        private static BitmapSource Picture(string name)
-        {
-            if (!(Properties.Resources.ResourceManager.GetObject(name) is System.Drawing.Bitmap bitmap)) return null;
-            using (var stream = new MemoryStream())
-            {
-                bitmap.Save(stream, ImageFormat.Png);
-                stream.Position = 0;
-                return BitmapFrame.Create(stream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
-            }
         }
     }
 }

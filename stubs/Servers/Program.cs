@@ -11,7 +11,7 @@ namespace Servers
         {
             using (StubServer server = args[0] == "update"
                        ? new UpdateServer(args[1], args[2], bool.Parse(args[3]), args[4])
-                       : null)
+                       : (StubServer)new AccountServer(args[1]))
             {
                 Console.WriteLine(args[0] + " server on " + server.Url);
                 System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
