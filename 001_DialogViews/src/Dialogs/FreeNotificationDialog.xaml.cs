@@ -123,7 +123,7 @@ namespace DialogViews.Dialogs
             }
             else
             {
-                TextBlockError.Text = error;
+                TextBlockError.Text = GetDisplayError(error);
                 TextBlockError.Visibility = Visibility.Visible;
             }
         }

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using System.Windows.Media.Imaging;
 using DialogViews.Annotations;
 using SlidePlusCore;
 
@@ -48,7 +47,7 @@ public class ProfileViewModel : INotifyPropertyChanged
     private string _organization;
     private string _country;
     private string _sector;
-    private BitmapImage _profileImage;
+    private object _profileImage;
     private ShowPage _editAccountPage;
     private ShowPage _billingPage;
 
@@ -259,7 +258,10 @@ public class ProfileViewModel : INotifyPropertyChanged
         }
     }
 
-    public BitmapImage ProfileImage
+    /// <summary>
+    /// The avatar, a BitmapImage.
+    /// </summary>
+    public object ProfileImage
     {
         get => _profileImage;
         set
