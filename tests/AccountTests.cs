@@ -117,6 +117,14 @@ namespace Tests
         }
 
         [Fact]
+        public void WelcomeOptOutReachesTheServer()
+        {
+            SignUp("pw1");
+            Assert.True(ServerComm.DisableWelcomeDialog(_email));
+            Assert.Contains(_email, _server.WelcomeDisabled);
+        }
+
+        [Fact]
         public void EveryProductKeyIsRefusedWithItsCode()
         {
             SignUp("pw1");

@@ -21,9 +21,9 @@ namespace DialogViews.Dialogs
         {
             InitializeComponent();
 
-            // Requires a current account; a null one throws on the next line.
+            // A forgotten password may come before any sign-in on this machine, with no account yet.
             var account = LoginManager.GetCurrentAccount();
-            string firstName = account.name;
+            string firstName = account?.name;
             _vm = new ForgotPasswordViewModel(firstName);
 
             DataContext = _vm;
