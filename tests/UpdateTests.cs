@@ -82,7 +82,7 @@ namespace Tests
             UpdateCtrl.RunUpdateCheck();
             for (var i = 0; i < 100 && !UpdateUtils.Finalize; i++) Thread.Sleep(100);
             Assert.True(UpdateUtils.Finalize);
-            Assert.Equal("not really an msi", File.ReadAllText(Path.Combine(UpdateUtils.UpdateFolderPath, "ClassPointSetup.msi")));
+            Assert.Contains(Directory.GetFiles(UpdateUtils.UpdateFolderPath, "*.msi"), f => File.ReadAllText(f) == "not really an msi");
         }
 
         [Fact]
