@@ -75,8 +75,9 @@ namespace SlidePlusCore.Login
 
         public static UserAccount GetUserAccount(string email)
         {
-            if (string.IsNullOrEmpty(email) || !File.Exists(FileFor(email, ".json"))) return null;
-            return JsonConvert.DeserializeObject<UserAccount>(File.ReadAllText(FileFor(email, ".json")));
+            if (string.IsNullOrEmpty(email)) return null;
+            var file = FileFor(email, ".json");
+            return File.Exists(file) ? JsonConvert.DeserializeObject<UserAccount>(File.ReadAllText(file)) : null;
         }
 
         public static UserAccount GetCurrentAccount()

@@ -34,9 +34,9 @@ namespace Servers
             {
                 Write(response, JsonConvert.SerializeObject(new { latestVersion = Version, promptInCp1 = PromptInCp1 }));
             }
-            else if (path.StartsWith("/download/") && Directory.Exists(Folder) && Directory.GetFiles(Folder).Any())
+            else if (path.StartsWith("/download/") && Directory.Exists(Folder) && Directory.GetFiles(Folder).OrderBy(f => f).FirstOrDefault() is string file)
             {
-                var bytes = File.ReadAllBytes(Directory.GetFiles(Folder).OrderBy(f => f).First());
+                var bytes = File.ReadAllBytes(file);
                 response.ContentType = "application/octet-stream";
                 response.OutputStream.Write(bytes, 0, bytes.Length);
             }

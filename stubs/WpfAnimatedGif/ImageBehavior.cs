@@ -14,7 +14,7 @@ namespace WpfAnimatedGif
 {
     public static class ImageBehavior
     {
-        private static readonly TimeSpan FrameTime = TimeSpan.FromMilliseconds(100);
+        internal static readonly TimeSpan FrameTime = TimeSpan.FromMilliseconds(100);
 
         public static readonly DependencyProperty AnimatedSourceProperty = DependencyProperty.RegisterAttached("AnimatedSource",
             typeof(ImageSource), typeof(ImageBehavior), new PropertyMetadata(null, (d, e) => Animate((Image)d)));
@@ -69,7 +69,7 @@ namespace WpfAnimatedGif
 
         public void GotoFrame(int index)
         {
-            _clock.Controller.Seek(TimeSpan.FromMilliseconds(100 * index), TimeSeekOrigin.BeginTime);
+            _clock.Controller.Seek(TimeSpan.FromTicks(ImageBehavior.FrameTime.Ticks * index), TimeSeekOrigin.BeginTime);
         }
 
         public void Play()
