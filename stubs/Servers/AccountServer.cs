@@ -1,7 +1,7 @@
 // Stand-in for the account server, a sign-in and billing service that is not rebuilt here. It keeps
-// accounts in memory and signs in only with the right password; it mails nothing, and LastCode is
-// the mailbox that a test reads; it refuses every product key, and every account stays unpaid
-// unless a test's own call to MarkPaid says otherwise.
+// accounts in memory and signs in only with the right password; it stands in for the mail too: a
+// "mailed" code is printed on its console, and LastCode is the mailbox that a test reads; it refuses
+// every product key, and every account stays unpaid unless a test's own call to MarkPaid says otherwise.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -66,6 +66,7 @@ namespace Servers
                     break;
                 case "/code/send":
                     _codes[email] = _random.Next(100000, 1000000).ToString();
+                    Console.WriteLine("code for " + email + ": " + _codes[email]);
                     answer = Result(true);
                     break;
                 case "/code/verify":
@@ -101,9 +102,10 @@ namespace Servers
                     answer = account ?? Error("account-not-found");
                     break;
                 case "/account/date":
-                    if (account != null)
+                    ok = account != null && (values["field"] == "changeBillingCycleDate" || values["field"] == "requestCancellationDate");
+                    if (ok)
                         account[values["field"]] = DateTime.Parse(values["date"], CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
-                    answer = Result(account != null);
+                    answer = Result(ok);
                     break;
                 case "/avatar":
                 case "/avatar/original":

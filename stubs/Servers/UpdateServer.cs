@@ -1,6 +1,7 @@
 // Replacement for the update servers, which can't be had here. It answers the version request
 // with the version it was given, the update-info request with the prompt flag it was given, the
-// download with a file from the folder it was given, and keeps the logs uploaded to it.
+// download with a file from the folder it was given, and keeps the logs uploaded to it and prints
+// them on its console.
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
@@ -43,6 +44,7 @@ namespace Servers
             else if (path == "/updater/logs")
             {
                 Logs.Add(values["log"]);
+                System.Console.WriteLine("log uploaded: " + values["log"]);
             }
             else
             {
