@@ -114,6 +114,8 @@ namespace Tests
             var refreshed = await LoginManager.RefreshAccountInfo();
             Assert.Equal("College", refreshed.organization);
             Assert.Equal("Spain", LoginManager.GetCurrentAccount().country);
+            _server.Dispose();
+            Assert.Null(await ServerComm.EditProfile(_email, "Anna", "Lee", "School", "Spain", "Higher Education"));
         }
 
         [Fact]

@@ -99,9 +99,22 @@ namespace SlidePlusCore.Comm
 
         public static bool PasswordReset(string email, string password) => Ask("/password/reset", "email", email, "password", password);
 
+        /// <summary>
+        /// Gives null when the account is not found or the server can't be reached.
+        /// </summary>
         public static Task<UserAccount> EditProfile(string email, string name, string lastname, string organization, string country, string sector) =>
-            Task.Run(() => AccountFrom(Post("/account/edit", "email", email, "name", name, "lastname", lastname,
-                "organization", organization, "country", country, "sector", sector)));
+            Task.Run(() =>
+            {
+                try
+                {
+                    return AccountFrom(Post("/account/edit", "email", email, "name", name, "lastname", lastname,
+                        "organization", organization, "country", country, "sector", sector));
+                }
+                catch (WebException)
+                {
+                    return null;
+                }
+            });
 
         /// <summary>
         /// An empty array when there is no picture or no server.

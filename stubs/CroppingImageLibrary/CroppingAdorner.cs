@@ -44,13 +44,17 @@ namespace CroppingImageLibrary
         }
 
         /// <summary>
-        /// The selected part of the element as drawn; the whole element when nothing is selected.
+        /// The selected part of the element as drawn, in the element's own coordinates (not shifted by
+        /// its place in the window); the whole element when nothing is selected.
         /// </summary>
         public BitmapFrame GetCroppedBitmapFrame()
         {
             var size = AdornedElement.RenderSize;
             var render = new RenderTargetBitmap((int)size.Width, (int)size.Height, 96, 96, PixelFormats.Pbgra32);
-            render.Render(AdornedElement);
+            var visual = new DrawingVisual();
+            using (var dc = visual.RenderOpen())
+                dc.DrawRectangle(new VisualBrush(AdornedElement) { ViewboxUnits = BrushMappingMode.Absolute, Viewbox = new Rect(size) }, null, new Rect(size));
+            render.Render(visual);
             var area = Rect.Intersect(_selection.IsEmpty || _selection.Width < 1 || _selection.Height < 1 ? new Rect(size) : _selection, new Rect(size));
             return BitmapFrame.Create(new CroppedBitmap(render, new Int32Rect((int)area.X, (int)area.Y, Math.Max(1, (int)area.Width), Math.Max(1, (int)area.Height))));
         }
