@@ -30,7 +30,7 @@ namespace InstallerUI
         private readonly List<Button> _buttons = new List<Button>();
         private readonly List<Grid> _grids = new List<Grid>();
 
-        public static readonly string BaseUrl = @"https://account.vendor.example";
+        public static readonly string BaseUrl = SlidePlusCore.Properties.Settings.Default.AccountServer;
 
         [ImportingConstructorAttribute]
         public InstallerMainWindow(InstallerMainWindowViewModel viewModel, Engine engine)

@@ -28,6 +28,7 @@ namespace Servers
 
         public List<NameValueCollection> Messages { get; } = new List<NameValueCollection>();
         public HashSet<string> WelcomeDisabled { get; } = new HashSet<string>();
+        public List<NameValueCollection> InstallRecords { get; } = new List<NameValueCollection>();
 
         public string LastCode(string email)
         {
@@ -138,6 +139,12 @@ namespace Servers
                     break;
                 case "/message":
                     Messages.Add(values);
+                    answer = Result(true);
+                    break;
+                case "/install/init":
+                case "/install/record":
+                    InstallRecords.Add(values);
+                    Console.WriteLine(path + ": " + values["data"]);
                     answer = Result(true);
                     break;
                 case "/welcome/disable":
