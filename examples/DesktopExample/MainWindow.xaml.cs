@@ -1,20 +1,25 @@
 using System;
+using System.IO;
+using System.Reflection;
 using System.Windows;
+using System.Windows.Media.Imaging;
 using DialogViews.Dialogs;
 using SlidePlusCore;
 using SlidePlusCore.Services;
 using SlidePlusCore.Views;
 using UpdateLib;
+using UpdateLib.Updater;
 
 namespace DesktopExample
 {
     /// <summary>
-    /// The caller's part of the libraries: it hosts the whiteboard and a background tile, opens the
-    /// dialogs one after another, and starts the update monitor.
+    /// The caller's part of the libraries: it hosts the whiteboard, a background tile and the saved
+    /// image, opens the dialogs one after another, and starts the update monitor.
     /// </summary>
     public partial class MainWindow : Window
     {
         private readonly UpdateMonitor _updateMonitor = new UpdateMonitor();
+        private bool _welcomeShown;
 
         [STAThread]
         public static void Main()
@@ -28,13 +33,41 @@ namespace DesktopExample
             // The toolbar sizes its buttons when it loads, so the size is set before that.
             Whiteboard.SetButtonSize(40, 40);
             Selector.Entry = WhiteBoardStorage.MakeEntry(0, WbEntryType.WhitePaper);
-            SystemStatus.ShowProfileDialog = () => new ProfileDialog { Owner = this }.ShowDialog();
+            // The profile dialog gives true when the user has signed out.
+            SystemStatus.ShowProfileDialog = () =>
+            {
+                if (new ProfileDialog { Owner = this }.ShowDialog() == true) AccountButtons.Visibility = Visibility.Collapsed;
+            };
+            Whiteboard.OnImageSaved += SaveImage;
+            SavedImage.DeleteImage += DeleteImage;
+            // The update check compares the server's version with this program's.
+            UpdateUtils.MainAssembly = Assembly.GetExecutingAssembly();
             _updateMonitor.StartUpdateCheck();
         }
 
-        private void Window_Loaded(object sender, RoutedEventArgs e)
+        private static string ImagePath(string id)
         {
-            new WelcomeDialog { Owner = this }.ShowDialog();
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SlidePlusCore", "Whiteboard", AccountData.LogInEmail, id + ".png");
+        }
+
+        /// <summary>
+        /// The saved whiteboard goes to the account's whiteboard folder, where WhiteBoardStorage reads it.
+        /// </summary>
+        private void SaveImage(BitmapSource image)
+        {
+            var id = Guid.NewGuid().ToString("N");
+            Directory.CreateDirectory(Path.GetDirectoryName(ImagePath(id)));
+            var encoder = new PngBitmapEncoder();
+            encoder.Frames.Add(BitmapFrame.Create(image));
+            using (var file = File.Create(ImagePath(id)))
+                encoder.Save(file);
+            SavedImage.AddImage(new WhiteBoardStorage(AccountData.LogInEmail).GetBitmapImage(id), id);
+        }
+
+        private void DeleteImage(string id)
+        {
+            File.Delete(ImagePath(id));
+            SavedImage.ClearImage();
         }
 
         private void SignIn_Click(object sender, RoutedEventArgs e)
@@ -47,14 +80,24 @@ namespace DesktopExample
             UpdateCtrl.ShowDialog();
         }
 
+        private void Profile_Click(object sender, RoutedEventArgs e)
+        {
+            SystemStatus.ShowProfileDialog();
+        }
+
+        private void FreePlan_Click(object sender, RoutedEventArgs e)
+        {
+            new FreeNotificationDialog(NotificationOrigin.Feature) { Owner = this }.ShowDialog();
+        }
+
         /// <summary>
         /// Each dialog names the next one as it closes; it is opened once the first has returned.
-        /// With no email given, the last sign-in is filled in.
+        /// With no email given, the last sign-in is filled in. The first sign-in shows the welcome.
         /// </summary>
         private void ShowLogin(string email, string password)
         {
             Action next = null;
-            new LoginDialog(email == null)
+            var signedIn = new LoginDialog(email == null)
             {
                 Owner = this,
                 Email = email,
@@ -62,7 +105,13 @@ namespace DesktopExample
                 OnSignUp = () => next = ShowSignUp,
                 OnForgotPwd = () => next = ShowForgotPassword,
                 OnActivate = () => next = () => new FreeNotificationDialog(NotificationOrigin.Startup) { Owner = this }.ShowDialog()
-            }.ShowDialog();
+            }.ShowDialog() == true;
+            if (signedIn) AccountButtons.Visibility = Visibility.Visible;
+            if (signedIn && !_welcomeShown)
+            {
+                _welcomeShown = true;
+                new WelcomeDialog { Owner = this }.ShowDialog();
+            }
             next?.Invoke();
         }
 
