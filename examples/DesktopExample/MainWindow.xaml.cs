@@ -45,28 +45,25 @@ namespace DesktopExample
             _updateMonitor.StartUpdateCheck();
         }
 
-        private static string ImagePath(string id)
-        {
-            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SlidePlusCore", "Whiteboard", AccountData.LogInEmail, id + ".png");
-        }
-
         /// <summary>
         /// The saved whiteboard goes to the account's whiteboard folder, where WhiteBoardStorage reads it.
         /// </summary>
         private void SaveImage(BitmapSource image)
         {
+            var storage = new WhiteBoardStorage(AccountData.LogInEmail);
             var id = Guid.NewGuid().ToString("N");
-            Directory.CreateDirectory(Path.GetDirectoryName(ImagePath(id)));
+            var path = storage.ImagePath(id);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
             var encoder = new PngBitmapEncoder();
             encoder.Frames.Add(BitmapFrame.Create(image));
-            using (var file = File.Create(ImagePath(id)))
+            using (var file = File.Create(path))
                 encoder.Save(file);
-            SavedImage.AddImage(new WhiteBoardStorage(AccountData.LogInEmail).GetBitmapImage(id), id);
+            SavedImage.AddImage(storage.GetBitmapImage(id), id);
         }
 
         private void DeleteImage(string id)
         {
-            File.Delete(ImagePath(id));
+            File.Delete(new WhiteBoardStorage(AccountData.LogInEmail).ImagePath(id));
             SavedImage.ClearImage();
         }
 
