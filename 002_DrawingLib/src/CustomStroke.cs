@@ -268,9 +268,9 @@ namespace DrawingLib
             var endPoint = end.ToPoint();
 
             // Corners are normalised so start is top-left and end bottom-right; a drag down-right
-            // is kept as it is.
-            if (endPoint.Y < startPoint.Y
-                && endPoint.X < startPoint.X)
+            // is kept as it is, and a drag straight left or up is turned round.
+            if (endPoint.Y <= startPoint.Y
+                && endPoint.X <= startPoint.X)
             {
                 start = StylusPoints[1];
                 end = StylusPoints[0];

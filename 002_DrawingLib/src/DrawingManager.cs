@@ -95,6 +95,7 @@ namespace DrawingLib
             if (_strokesErased)
             {
                 _undoManager.RecordUndo(_currentStrokes);
+                _strokesErased = false;
             }
         }
         
@@ -114,7 +115,7 @@ namespace DrawingLib
             // Right-button erasing is started by a faked left press, so the release is also
             // replayed as a left release through the same internal InkCanvas method, letting the
             // canvas finish the erase normally.
-            if (_inkCanvas.EditingMode == InkCanvasEditingMode.EraseByPoint)
+            if (_inkCanvas.EditingMode == CurrentSettings.EraserType)
             {
                 // cast the sender device to be a leftMouseButton
                 var overrideRightButton = new MouseButtonEventArgs((MouseDevice) e.Device, e.Timestamp,
@@ -132,6 +133,7 @@ namespace DrawingLib
                 if (_strokesErased)
                 {
                     _undoManager.RecordUndo(_currentStrokes);
+                    _strokesErased = false;
                 }
 
                 // Marked handled so the canvas does not also process the real right-button
@@ -168,8 +170,8 @@ namespace DrawingLib
         }
 
         /// <summary>
-        /// Restores the pen or shape tool after a temporary erase; every other previous tool,
-        /// highlighter included, comes back as plain ink mode.
+        /// Restores the tool used before a temporary erase; every tool but the shape tool,
+        /// highlighter included, comes back in plain ink mode.
         /// </summary>
         private void SetToPreviousMode()
         {
@@ -183,6 +185,7 @@ namespace DrawingLib
             }
             else
             {
+                CurrentDrawingTool = PreviousDrawingTool;
                 _inkCanvas.EditingMode = InkCanvasEditingMode.Ink;
                 _inkCanvas.Cursor = Cursors.Pen;
                 _inkCanvas.UseCustomCursor = false;
@@ -197,7 +200,7 @@ namespace DrawingLib
             //Pen button pressed
             if (e.StylusButton.Guid == StylusPointProperties.TipButton.Id)
                 return;
-            if (_inkCanvas.EditingMode == InkCanvasEditingMode.EraseByPoint)
+            if (_inkCanvas.EditingMode == CurrentSettings.EraserType)
             {
                 if (e.StylusButton.Guid == StylusPointProperties.SecondaryTipButton.Id ||
                     e.StylusButton.Guid == StylusPointProperties.BarrelButton.Id)
@@ -266,8 +269,7 @@ namespace DrawingLib
         }
 
         /// <summary>
-        /// Never cleared here, so later releases keep recording undo entries once any erase has
-        /// happened.
+        /// Cleared again when the release records the erase's undo entry.
         /// </summary>
         private void _inkCanvas_StrokeErasing(object sender, InkCanvasStrokeErasingEventArgs e)
         {
@@ -380,14 +382,15 @@ namespace DrawingLib
         }
 
         /// <summary>
-        /// The current state is pushed on the undo stack before the redone strokes replace it.
+        /// The current state is pushed on the undo stack before the redone strokes replace it,
+        /// keeping the rest of the redo history.
         /// </summary>
         public void Redo()
         {
             var record = _undoManager.Redo();
             if (record == null)
                 return;
-            _undoManager.RecordUndo(_inkCanvas.Strokes.Clone());
+            _undoManager.RecordUndo(_inkCanvas.Strokes.Clone(), false);
             _inkCanvas.Strokes.Clear();
             foreach (var stroke in record.InkStrokes)
             {
@@ -495,10 +498,9 @@ namespace DrawingLib
                     cur.WriteByte(32); // height = 32    
                     cur.WriteByte(0);  // color = 0;    
                     cur.WriteByte(0);  // Reserved; must be 0    
-                    // The hotspot uses the unscaled size, so on monitors above 96 DPI it sits left
-                    // of and above the drawn centre.
-                    cur.Write(BitConverter.GetBytes((short)(width/2)), 0, 2); // Hotspot coords    
-                    cur.Write(BitConverter.GetBytes((short)(height/2)), 0, 2); // Hotspot coords    
+                    // The hotspot uses the scaled size, so it sits on the drawn centre.
+                    cur.Write(BitConverter.GetBytes((short)(w/2)), 0, 2); // Hotspot coords    
+                    cur.Write(BitConverter.GetBytes((short)(h/2)), 0, 2); // Hotspot coords    
                     cur.Write(BitConverter.GetBytes(fileSize), 0, 4);    
                     // The image starts at byte 22: a 6-byte directory header plus one 16-byte
                     // entry.

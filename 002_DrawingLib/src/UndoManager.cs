@@ -11,8 +11,12 @@ namespace DrawingLib
         private Stack<UndoRecord> records = new Stack<UndoRecord>();
         private Stack<UndoRecord> redoRecords = new Stack<UndoRecord>();
 
-        public void RecordUndo(StrokeCollection strokes)
+        /// <summary>
+        /// A new action (newAction true) starts a new history, so what was undone can't be redone.
+        /// </summary>
+        public void RecordUndo(StrokeCollection strokes, bool newAction = true)
         {
+            if (newAction) redoRecords.Clear();
             // Every record is stored as an Add, whatever the caller did with the strokes.
             records.Push(new UndoRecord(strokes, UserAction.Add));
         }
@@ -35,8 +39,7 @@ namespace DrawingLib
         }
 
         /// <summary>
-        /// Returns null when nothing is left to redo; nothing here clears redo after a new undo
-        /// entry.
+        /// Returns null when nothing is left to redo.
         /// </summary>
         public UndoRecord Redo()
         {
