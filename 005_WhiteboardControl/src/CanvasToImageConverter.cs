@@ -44,11 +44,11 @@ namespace WhiteboardControl
 
             rect.Width += mx*2;
 
-            // Keeps the crop inside the canvas size, which CroppedBitmap needs.
-            if (rect.X + rect.Width > (int)_canvas.Width) rect.Width = (int)_canvas.Width - rect.X;
+            // Keeps the crop inside the rendered bitmap, which CroppedBitmap needs.
+            if (rect.X + rect.Width > (int)_canvas.RenderSize.Width) rect.Width = (int)_canvas.RenderSize.Width - rect.X;
 
             rect.Height += my*2;
-            if (rect.Y + rect.Height > (int)_canvas.Height) rect.Height = (int)_canvas.Height - rect.Y;
+            if (rect.Y + rect.Height > (int)_canvas.RenderSize.Height) rect.Height = (int)_canvas.RenderSize.Height - rect.Y;
 
             return rect;
         }

@@ -361,6 +361,8 @@ namespace WhiteboardControl
             {
                 PopupPenSize.IsOpen = false;
                 ButtonPenSize.IsOn = false;
+                PopupShapeSize.IsOpen = false;
+                ButtonShapeSize.IsOn = false;
                 PopupBackgrounds.PlacementTarget = ButtonBackground;
                 PopupBackgrounds.IsOpen = tb.IsOn;
             }
