@@ -54,6 +54,8 @@ namespace Tests
             Assert.False(UpdateCtrl.IsNewVersionAvailable());
             _server.Version = "0.9.5";
             Assert.False(UpdateCtrl.IsNewVersionAvailable());
+            _server.Version = "1.0";
+            Assert.False(UpdateCtrl.IsNewVersionAvailable());
         }
 
         [Fact]
@@ -74,14 +76,19 @@ namespace Tests
             Assert.False(UpdateCtrl.IsNewVersionAvailable());
         }
 
+        /// <summary>
+        /// The served file is no installer, so its extraction fails and the finalizer must not run.
+        /// </summary>
         [Fact]
-        public void UpdateCheckDownloadsTheNewVersionThenFinalizes()
+        public void UpdateCheckDownloadsTheNewVersionAndFinalizesNoBrokenOne()
         {
             _server.Version = "3.0.0";
             UpdateUtils.Finalize = false;
             UpdateCtrl.RunUpdateCheck();
-            for (var i = 0; i < 100 && !UpdateUtils.Finalize; i++) Thread.Sleep(100);
-            Assert.True(UpdateUtils.Finalize);
+            for (var i = 0; i < 100 && !UpdateUtils.ErrorEncountered; i++) Thread.Sleep(100);
+            Thread.Sleep(500);
+            Assert.True(UpdateUtils.ErrorEncountered);
+            Assert.False(UpdateUtils.Finalize);
             Assert.Contains(Directory.GetFiles(UpdateUtils.UpdateFolderPath, "*.msi"), f => File.ReadAllText(f) == "not really an msi");
         }
 

@@ -7,7 +7,10 @@ namespace UpdateLib.Updater
 {
     public static class CopyUpdater
     {
-        public static void Update(string msiPath, string installPath)
+        /// <summary>
+        /// False when the package could not be extracted.
+        /// </summary>
+        public static bool Update(string msiPath, string installPath)
         {
             UpdateUtils.Log("Extracting new version");
 
@@ -19,11 +22,13 @@ namespace UpdateLib.Updater
                     package.ExtractFiles();
                 }
                 UpdateUtils.Log("Success");
+                return true;
             }
             catch (Exception e)
             {
                 UpdateUtils.Log("Extraction error " + e.Message);
                 UpdateUtils.ErrorEncountered = true;
+                return false;
             }
         }
 

@@ -32,13 +32,21 @@ namespace UpdateLib.Updater
 
         private void WebClient_DownloadFileCompletedCopyUpdater(object sender, AsyncCompletedEventArgs e)
         {
+            webClient.Dispose();
             if (UpdateUtils.ErrorEncountered)
                 return;
+            if (e.Error != null || e.Cancelled)
+            {
+                UpdateUtils.Log("Download error " + e.Error?.Message);
+                UpdateUtils.ErrorEncountered = true;
+                return;
+            }
 
             UpdateUtils.Log("Download successful");
 
             string updateRoot = UpdateUtils.GetPathFromRegistry();
-            CopyUpdater.Update(_msiPath, Path.GetDirectoryName(updateRoot));
+            if (!CopyUpdater.Update(_msiPath, Path.GetDirectoryName(updateRoot)))
+                return;
 
             UpdateUtils.Finalize = true;
         }

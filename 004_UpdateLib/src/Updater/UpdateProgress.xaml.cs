@@ -61,12 +61,12 @@ namespace UpdateLib.Updater
         private void WebClient_DownloadFileCompletedCopyUpdater(object sender, AsyncCompletedEventArgs e)
         {
             string updateRoot = UpdateUtils.GetPathFromRegistry();
-            CopyUpdater.Update(_msiPath, Path.GetDirectoryName(updateRoot));
+            var updated = e.Error == null && !e.Cancelled && CopyUpdater.Update(_msiPath, Path.GetDirectoryName(updateRoot));
 
             Close();
-            MessageBox.Show("Please restart PowerPoint to complete the update.", "Fendelix ClassPoint");
+            MessageBox.Show(updated ? "Please restart PowerPoint to complete the update." : "The update could not be completed. Please try again later.", "Fendelix ClassPoint");
 
-            UpdateUtils.Finalize = true;
+            UpdateUtils.Finalize = updated;
         }
         #endregion
 

@@ -79,7 +79,8 @@ namespace UpdateLib.Updater
 
         private static int[] PartsToInt(string[] parts)
         {
-            int[] val = new int[parts.Length];
+            // A part the version leaves out counts as 0, so "2.1" compares as 2.1.0.
+            int[] val = new int[Math.Max(parts.Length, 3)];
             for (int i = 0; i < parts.Length; i++)
             {
                 if (Int32.TryParse(parts[i], out int number))
@@ -167,8 +168,8 @@ namespace UpdateLib.Updater
         {
             try
             {
-                RegistryKey localKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
-                RegistryKey key = localKey.OpenSubKey(@"SOFTWARE\Microsoft\Office\PowerPoint\Addins\ClassPoint");
+                using RegistryKey localKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+                using RegistryKey key = localKey.OpenSubKey(@"SOFTWARE\Microsoft\Office\PowerPoint\Addins\ClassPoint");
                 string manifestValue = key?.GetValue("Manifest") as string;
 
                 Uri uri = new Uri(manifestValue.Replace("|vstolocal", ""), UriKind.Absolute);
