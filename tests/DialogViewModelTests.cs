@@ -33,6 +33,8 @@ namespace Tests
             Assert.False(vm.Step1);
             vm.Step4 = true;
             Assert.False(vm.Step1 || vm.Step2 || vm.Step3);
+            vm.Step1 = true;
+            Assert.False(vm.Step4);
         }
 
         [Fact]

@@ -135,7 +135,7 @@ namespace DialogViews.Dialogs
         private void HyperlinkNoCode_Click(object sender, RoutedEventArgs e)
         {
             var email = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(EmailTb.Text));
-            string url = "https://www.product-site.example/cant-receive-otp/?fr=" + email;
+            string url = "https://www.product-site.example/cant-receive-otp/?fr=" + Uri.EscapeDataString(email);
             System.Diagnostics.Process.Start(url);
         }
     }

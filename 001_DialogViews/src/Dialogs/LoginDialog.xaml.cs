@@ -182,6 +182,11 @@ namespace DialogViews.Dialogs
                     LoginManager.SaveAvatar(result);
                     DialogResult = true;
                 }
+                else
+                {
+                    ShowError("Failed to sign you in. Please check your email or password.");
+                    ShowSignInLoading(false);
+                }
             }
             catch (WebException exception)
             {

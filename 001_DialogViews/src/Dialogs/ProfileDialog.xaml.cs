@@ -132,7 +132,7 @@ namespace DialogViews.Dialogs
             var bitmap = new BitmapImage();
             try
             {
-                var stream = new FileStream(path, FileMode.Open, FileAccess.Read);
+                using var stream = new FileStream(path, FileMode.Open, FileAccess.Read);
                 //create the bitmap
                 bitmap.BeginInit();
                 // IgnoreImageCache makes WPF re-read the file instead of reusing a cached decode
@@ -249,7 +249,7 @@ namespace DialogViews.Dialogs
                 if (string.IsNullOrEmpty(email)) return;
                 await System.Threading.Tasks.Task.Run(async () =>
                 {
-                    var ua =  await ServerComm.EditProfile(email, name.Trim(), lastname.Trim(), organization.Trim(), country, sector);
+                    var ua =  await ServerComm.EditProfile(email, name?.Trim(), lastname?.Trim(), organization?.Trim(), country, sector);
                     if (ua != null)
                     {
                         Dispatcher.Invoke(delegate

@@ -5,8 +5,7 @@ using DialogViews.Annotations;
 namespace DialogViews.Dialogs;
 
 /// <summary>
-/// Tracks which guided-setup step is active. Turning a step on switches off the other steps its
-/// setter names.
+/// Tracks which guided-setup step is active. Turning a step on switches off the other steps.
 /// </summary>
 public class StepViewModel : INotifyPropertyChanged
 {
@@ -36,6 +35,7 @@ public class StepViewModel : INotifyPropertyChanged
             {
                 Step2 = false;
                 Step3 = false;
+                Step4 = false;
             }
 
             // Raised on every set, even when the value is unchanged.
@@ -53,6 +53,7 @@ public class StepViewModel : INotifyPropertyChanged
             {
                 Step1 = false;
                 Step3 = false;
+                Step4 = false;
             }
 
             OnPropertyChanged(nameof(Step2));
@@ -69,6 +70,7 @@ public class StepViewModel : INotifyPropertyChanged
             {
                 Step1 = false;
                 Step2 = false;
+                Step4 = false;
             }
 
             OnPropertyChanged(nameof(Step3));
