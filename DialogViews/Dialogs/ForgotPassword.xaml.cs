@@ -118,7 +118,7 @@ namespace DialogViews.Dialogs
             CantReceiveCode.Visibility = Visibility.Visible;
         }
 
-        private void Hyperlink_Click(object sender, RoutedEventArgs e)
+        private void HyperlinkResend_Click(object sender, RoutedEventArgs e)
         {
             SendCode(true);
             // Hiding the resend link allows one resend per visit and shows the help link instead.

@@ -38,7 +38,7 @@ namespace DialogViews.Dialogs
             ProgressButton.Visibility = inProgress ? Visibility.Visible : Visibility.Collapsed;
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void SignInButton_Click(object sender, RoutedEventArgs e)
         {
             // The progress button is disabled, so this blocks repeat clicks. Every failure path
             // must call ShowSignInLoading(false) to bring the sign-in button back.
@@ -219,7 +219,7 @@ namespace DialogViews.Dialogs
             SignUp();
         }
 
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void ActivateButton_Click(object sender, RoutedEventArgs e)
         {
             ActivateAccount();
         }

@@ -144,7 +144,7 @@ namespace DialogViews.Dialogs
         }
 
 
-        private void Hyperlink_Click(object sender, RoutedEventArgs e)
+        private void HyperlinkSignIn_Click(object sender, RoutedEventArgs e)
         {
             // Empty strings ask the caller to sign in with no prefilled credentials.
             if (OnSignIn != null)
