@@ -207,7 +207,7 @@ namespace InstallerUI
                 new NameValueCollection
                 {
                     {"data", JsonConvert.SerializeObject(
-                        new InitData { stage = "initialized",  uid = _macAddress, initTime = _initTime})}
+                        new InitData { stage = "initialized",  uid = _uid, initTime = _initTime})}
                 };
 
             try
@@ -228,7 +228,7 @@ namespace InstallerUI
             new NameValueCollection
             {
                 {"data", JsonConvert.SerializeObject(new UpdateData
-                { stage = stage, stageTime = DateTime.UtcNow, initTime = _initTime, message = null, uid = _macAddress })}
+                { stage = stage, stageTime = DateTime.UtcNow, initTime = _initTime, message = null, uid = _uid })}
             };
 
             try
@@ -247,7 +247,7 @@ namespace InstallerUI
                 new NameValueCollection
                 {
                     {"data", JsonConvert.SerializeObject(new UpdateData
-                    { stage = "error", stageTime = DateTime.UtcNow, initTime = _initTime, message = message, uid = _macAddress })}
+                    { stage = "error", stageTime = DateTime.UtcNow, initTime = _initTime, message = message, uid = _uid })}
                 };
 
             try
@@ -293,7 +293,7 @@ namespace InstallerUI
 
         void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            _macAddress = GetMyId();
+            _uid = GetMyId();
             // Install stays disabled until the licence checkbox is ticked.
             this.ButtonInstall.IsEnabled = false;
             this._grids.Add(Success);
@@ -389,7 +389,7 @@ namespace InstallerUI
 
         private bool _uninstallClicked;
         private InstallerMainWindowViewModel _vm;
-        private string _macAddress;
+        private string _uid;
         private DateTime _initTime;
 
         private void ButtonInstall_Click(object sender, RoutedEventArgs e)

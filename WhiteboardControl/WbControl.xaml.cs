@@ -238,8 +238,8 @@ namespace WhiteboardControl
         }
 
         /// <summary>
-        /// An empty board raises no OnImageSaved. The strokes are cloned onto hc, which has no
-        /// render transform, so the image covers the whole board regardless of pan or zoom.
+        /// An empty board raises no OnImageSaved. The strokes are cloned onto HiddenCanvas, which has
+        /// no render transform, so the image covers the whole board regardless of pan or zoom.
         /// </summary>
         private void DoSaveImage()
         {
@@ -248,16 +248,16 @@ namespace WhiteboardControl
             {
                 return;
             }
-            // hc takes the board's current background so the saved image matches it.
-            hc.Background = Whiteboard.Background;
-            // hc is shown only while it is converted, then hidden again.
-            hc.Visibility = Visibility.Visible;
+            // HiddenCanvas takes the board's current background so the saved image matches it.
+            HiddenCanvas.Background = Whiteboard.Background;
+            // HiddenCanvas is shown only while it is converted, then hidden again.
+            HiddenCanvas.Visibility = Visibility.Visible;
             CanvasContainer.InvalidateVisual();
-            hc.Strokes = strokes;
+            HiddenCanvas.Strokes = strokes;
 
-            var e = new CanvasToImageConverter(hc);
-            var image = e.Convert();
-            hc.Visibility = Visibility.Hidden;
+            var converter = new CanvasToImageConverter(HiddenCanvas);
+            var image = converter.Convert();
+            HiddenCanvas.Visibility = Visibility.Hidden;
             OnImageSaved?.Invoke(image);
         }
 
@@ -284,19 +284,19 @@ namespace WhiteboardControl
             {
                 case "bg1":
                     Whiteboard.Background = this.FindResource( "ImageBrushBg1") as ImageBrush;
-                    hc.Background = this.FindResource( "ImageBrushBg1") as ImageBrush;
+                    HiddenCanvas.Background = this.FindResource( "ImageBrushBg1") as ImageBrush;
                     return;
                 case "bg2":
                     Whiteboard.Background = this.FindResource( "ImageBrushBg2") as ImageBrush;
-                    hc.Background = this.FindResource( "ImageBrushBg2") as ImageBrush;
+                    HiddenCanvas.Background = this.FindResource( "ImageBrushBg2") as ImageBrush;
                     return;
                 case "bg3":
                     Whiteboard.Background = this.FindResource( "ImageBrushBg3") as ImageBrush;
-                    hc.Background = this.FindResource( "ImageBrushBg3") as ImageBrush;
+                    HiddenCanvas.Background = this.FindResource( "ImageBrushBg3") as ImageBrush;
                     return;
                 case "bg4":
                     Whiteboard.Background = this.FindResource( "ImageBrushBg4") as ImageBrush;
-                    hc.Background = this.FindResource( "ImageBrushBg4") as ImageBrush;
+                    HiddenCanvas.Background = this.FindResource( "ImageBrushBg4") as ImageBrush;
                     return;
             }
         }
@@ -442,8 +442,8 @@ namespace WhiteboardControl
         private void WbControl_OnLoaded(object sender, RoutedEventArgs e)
         {
             CenterCanvas();
-            // hc stays collapsed until a save needs it.
-            hc.Visibility = Visibility.Collapsed;
+            // HiddenCanvas stays collapsed until a save needs it.
+            HiddenCanvas.Visibility = Visibility.Collapsed;
 
         }
 

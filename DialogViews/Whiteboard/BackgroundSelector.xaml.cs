@@ -316,16 +316,16 @@ namespace DialogViews.Whiteboard
     /// </summary>
     public class SelectorCommand : ICommand
     {
-        private readonly BackgroundSelector _ApplicationViewModel;
+        private readonly BackgroundSelector _selector;
 
-        public SelectorCommand(BackgroundSelector avm)
+        public SelectorCommand(BackgroundSelector selector)
         {
-            _ApplicationViewModel = avm;
+            _selector = selector;
         }
 
         public void Execute(object parameter)
         {
-            _ApplicationViewModel.ExecuteCommand((WbEntryType) parameter);
+            _selector.ExecuteCommand((WbEntryType) parameter);
         }
 
         #region ICommand Members
