@@ -134,8 +134,7 @@ namespace InstallerUI
                                         // The failure screen stays in place even if the engine
                                         // reports Success after a Failed state.
                                         if (_failureEncountered) break;
-                                        var restart = _vm.RequireRestart;
-                                        SuccessFinish(restart);
+                                        SuccessFinish(_vm.RequireRestart);
                                     }
                                     break;
                                 }
@@ -364,9 +363,8 @@ namespace InstallerUI
         private void LoadLicense()
         {
             var textRange = new TextRange(LicenseText.Document.ContentStart, LicenseText.Document.ContentEnd);
-            var txt = Properties.Resources.EULA;
             // The EULA resource is RTF text; TextRange.Load needs it as a stream of bytes.
-            MemoryStream fileStream = new MemoryStream(Encoding.ASCII.GetBytes(txt));
+            MemoryStream fileStream = new MemoryStream(Encoding.ASCII.GetBytes(Properties.Resources.EULA));
             textRange.Load(fileStream, DataFormats.Rtf);
             fileStream.Close();
         }

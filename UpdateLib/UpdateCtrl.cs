@@ -56,9 +56,7 @@ namespace UpdateLib
         {
             UpdateUtils.Log("Checking for a Cp2 prompt");
 
-            bool promptCp2 = UpdateUtils.IsCp2Ready();
-
-            return promptCp2;
+            return UpdateUtils.IsCp2Ready();
         }
 
         /// <summary>

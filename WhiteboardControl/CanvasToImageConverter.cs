@@ -87,16 +87,15 @@ namespace WhiteboardControl
 
         private RenderTargetBitmap RenderCanvas()
         {
-            InkCanvas ctrl = _canvas;
             // At 96 DPI one pixel equals one layout unit, so stroke bounds can be used directly as
             // pixel crop coordinates.
-            var result = new RenderTargetBitmap((int)ctrl.RenderSize.Width, (int)ctrl.RenderSize.Height, 96d, 96d, PixelFormats.Pbgra32);
+            var result = new RenderTargetBitmap((int)_canvas.RenderSize.Width, (int)_canvas.RenderSize.Height, 96d, 96d, PixelFormats.Pbgra32);
 
             // Layout is refreshed at the current size before rendering so the bitmap matches what
             // is on screen.
-            ctrl.Measure(ctrl.RenderSize);
-            ctrl.Arrange(new Rect(ctrl.RenderSize));
-            result.Render(ctrl);
+            _canvas.Measure(_canvas.RenderSize);
+            _canvas.Arrange(new Rect(_canvas.RenderSize));
+            result.Render(_canvas);
 
             return result;
         }

@@ -495,7 +495,6 @@ namespace WhiteboardControl
             lastMatrixTransform = new MatrixTransform(m);
 
             var pnt = e.GetPosition(Whiteboard);
-            var pnt2 = m.Transform(pnt);
 
             // The zoom is prepended about the cursor's board-local point, so the ink under the
             // cursor stays in place.

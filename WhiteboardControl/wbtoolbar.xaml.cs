@@ -161,16 +161,14 @@ namespace WhiteboardControl
                 b.SetSize(_buttonSizeW, _buttonSize);
             }
 
-            var s = _buttonSizeW;
-
             foreach (var c in StackPanelPenSizes.Children)
             {
-                (c as ToolbarButton)?.SetSize(s, s);
+                (c as ToolbarButton)?.SetSize(_buttonSizeW, _buttonSizeW);
             }
 
             foreach (var c in StackPanelShapeSizes.Children)
             {
-                (c as ToolbarButton)?.SetSize(s, s);
+                (c as ToolbarButton)?.SetSize(_buttonSizeW, _buttonSizeW);
             }
 
             // Background swatches are 1.5 times the background button's width, e.g. 40 gives 60 by

@@ -193,7 +193,7 @@ namespace DialogViews.Dialogs
         {
             // The email is taken from the box and sent as Base64 of its UTF-8 bytes, escaped for the URL.
             string EmailEncoded = System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(EmailTb.Text));
-            var browser = Process.Start("https://www.signup-support.example/cant-receive-otp/?fr=" + System.Uri.EscapeDataString(EmailEncoded));
+            Process.Start("https://www.signup-support.example/cant-receive-otp/?fr=" + System.Uri.EscapeDataString(EmailEncoded));
         }
     }
 }

@@ -131,8 +131,6 @@ namespace UpdateLib.Updater
         {
             try
             {
-                DirectoryInfo downloadFolder = new DirectoryInfo(UpdateFolderPath);
-
                 foreach (string file in Directory.EnumerateFiles(UpdateFolderPath))
                 {
                     try
